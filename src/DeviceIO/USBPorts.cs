@@ -3,6 +3,18 @@ using System.Runtime.InteropServices;
 
 namespace DeviceIO
 {
+    /// <summary>
+    /// Root hub kinds as usb_hub_info.hub_type stores them; the values are those that HubName
+    /// reads.
+    /// </summary>
+    public enum HUB_TYPE
+    {
+        NONE = 0,
+        USB1 = 1,
+        USB2 = 2,
+        USB3 = 3
+    }
+
     public struct usb_hub_info
     {
         public string devicePath;

@@ -13,7 +13,9 @@ namespace FendaLix
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new mainForm());
+            mainForm form = new mainForm();
+            if (!form.IsDisposed)
+                Application.Run(form);
         }
     }
 }

@@ -83,6 +83,13 @@ namespace FendaLix
 
         private void DevicePollerCallback(object msg)
         {
+            RentaLix.DevicePoller.DevicePollerStatus status = (RentaLix.DevicePoller.DevicePollerStatus)msg;
+            if (status.deviceArrival.Length > 0)
+            {
+                storagePath = status.deviceArrival[0].storagePath;
+                vid = status.deviceArrival[0].deviceVid;
+                pid = status.deviceArrival[0].devicePid;
+            }
             byte num = 0;
             for(int i = 0;i < 26; i++)
             {
@@ -178,7 +185,7 @@ namespace FendaLix
                             }
                             if (hadDevice == false)
                             {
-                                displayMessageAndExit("No device , Please plug in the device.");
+                                MessageBox.Show("No device , Please plug in the device.", " SSD firmware update software");
                             }
 
                             string[] strArray = driveInfo.Split(cArr);
