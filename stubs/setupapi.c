@@ -76,10 +76,10 @@ static int member_count(const struct set *s)
 
 static int member_devinst(const struct set *s, int index)
 {
-    int drive = s->machine.drives[index].index;
     if (s->kind == SET_HUBS)
         return DEVINST_HUB;
-    return s->kind == SET_DISKS ? DEVINST_DISK(drive) : DEVINST_USB(drive);
+    index = s->machine.drives[index].index;
+    return s->kind == SET_DISKS ? DEVINST_DISK(index) : DEVINST_USB(index);
 }
 
 static void fill_devinfo(const struct set *s, int index, SP_DEVINFO_DATA *info)
@@ -180,17 +180,15 @@ WINAPI int SetupDiGetDeviceRegistryProperty(intptr_t handle, const SP_DEVINFO_DA
     return need <= size;
 }
 
-/* Writes the instance id of a device instance of the machine as it is now; 0 for none. */
-static int instance_id(int devinst, char *buf, int size)
+/* Writes the instance id of a device instance of machine m; 0 for none. */
+static int instance_id(const struct machine *m, int devinst, char *buf, int size)
 {
-    struct machine m;
     const struct drive *d;
     if (devinst == DEVINST_HUB) {
         snprintf(buf, size, "USB\\ROOT_HUB20\\4&1C6EF2A3&0");
         return 1;
     }
-    machine_read(&m);
-    d = machine_drive(&m, devinst & 0xFF);
+    d = machine_drive(m, devinst & 0xFF);
     if (!d || devinst < DEVINST_USB(0) || devinst >= DEVINST_HUB)
         return 0;
     if (devinst >= DEVINST_DISK(0))
@@ -202,9 +200,10 @@ static int instance_id(int devinst, char *buf, int size)
 
 WINAPI int SetupDiGetDeviceInstanceId(intptr_t handle, const SP_DEVINFO_DATA *devinfo, char *buffer, int size, int *required)
 {
+    struct set *s = find_set(handle);
     char id[256];
     int need;
-    if (!find_set(handle) || !instance_id(devinfo->DevInst, id, sizeof id))
+    if (!s || !instance_id(&s->machine, devinfo->DevInst, id, sizeof id))
         return 0;
     need = copy_string(id, buffer, size);
     if (required)
@@ -226,9 +225,11 @@ WINAPI int CM_Get_Parent(intptr_t *parent, int devinst, int flags)
 
 WINAPI int CM_Get_Device_ID(intptr_t devinst, char *buffer, int size, int flags)
 {
+    struct machine m;
     char id[256];
     (void)flags;
-    if (!instance_id((int)devinst, id, sizeof id))
+    machine_read(&m);
+    if (!instance_id(&m, (int)devinst, id, sizeof id))
         return CR_NO_SUCH_DEVNODE;
     return copy_string(id, buffer, size) <= size ? CR_SUCCESS : CR_BUFFER_SMALL;
 }
