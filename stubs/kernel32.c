@@ -144,7 +144,8 @@ WINAPI long WritePrivateProfileString(const char *section, const char *key, cons
 #define FILE_DEVICE_DISK 7
 #define ATA_IDENTIFY 0xEC
 #define MAX_HANDLES 64
-#define FILE_HANDLE 0x1000
+/* Handles lie above the 32-bit range, as they can in a 64-bit process. */
+#define FILE_HANDLE 0x100001000
 
 enum handle_kind { HANDLE_HUB = 1, HANDLE_DISK, HANDLE_VOLUME, HANDLE_FIND_VOLUME };
 

@@ -17,7 +17,8 @@
 #define CR_NO_SUCH_DEVNODE 0x0D
 #define CR_BUFFER_SMALL 0x1A
 #define MAX_SETS 16
-#define SET_HANDLE 0x2000
+/* Handles lie above the 32-bit range, as they can in a 64-bit process. */
+#define SET_HANDLE 0x100002000
 
 typedef struct {
     uint32_t cbSize;

@@ -66,7 +66,7 @@ namespace DiskUtil
             {
                 StringBuilder volumeName = new StringBuilder(BUFFER_SIZE);
                 IntPtr find = FindFirstVolume(volumeName, BUFFER_SIZE);
-                if (find.ToInt32() != INVALID_HANDLE_VALUE)
+                if (find.ToInt64() != INVALID_HANDLE_VALUE)
                 {
                     do
                     {
@@ -89,7 +89,7 @@ namespace DiskUtil
         {
             number = new STORAGE_DEVICE_NUMBER();
             IntPtr handle = CreateFile(path, 0, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
-            if (handle.ToInt32() == INVALID_HANDLE_VALUE)
+            if (handle.ToInt64() == INVALID_HANDLE_VALUE)
             {
                 return false;
             }

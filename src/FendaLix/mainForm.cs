@@ -211,6 +211,10 @@ namespace FendaLix
                                             Uri uri = new Uri(url);
                                             downloadWC.DownloadFileAsync(uri, appRootPath + downloadZip);
                                         }
+                                        else
+                                        {
+                                            displayMessageAndExit("Download unsuccessful !");
+                                        }
                                     }
                                 }
                                 catch (Exception ex)
@@ -359,6 +363,10 @@ namespace FendaLix
 
         private void zipFile_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            if (e.UserState != null)
+                textBoxLog.AppendText(e.UserState.ToString());
+            else
+                radioButton5.Checked = true;
         }
 
         private void zipFile_DoWork(object sender, DoWorkEventArgs e)
@@ -373,8 +381,7 @@ namespace FendaLix
             }
             catch (Exception ex)
             {
-                textBoxLog.AppendText(string.Format("{0}", ex.ToString()+ Environment.NewLine));
-                Application.DoEvents();
+                zipFile.ReportProgress(0, string.Format("{0}", ex.ToString()+ Environment.NewLine));
                 flag1 = false;
             }
             if (flag1)
@@ -432,7 +439,7 @@ namespace FendaLix
                         startFile = ExeFilePath + "\\" + ExeFileName;
                         if (File.Exists(startFile))
                         {
-                            radioButton5.Checked = true;
+                            zipFile.ReportProgress(100);
                             if (File.Exists(configFile))
                             {
                                 StreamWriter sw = File.AppendText(configFile);

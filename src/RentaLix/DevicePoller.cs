@@ -18,6 +18,7 @@ namespace RentaLix
             public usb_port_device_info[] deviceRemoval;
         }
         static object lockDeviceChangeQ = new object();
+        static object lockDeviceListing = new object();
         static Queue qDeviceChangeEvents = new Queue();
         /// <summary>
         /// Quiet period in milliseconds that must follow the latest device event before a rescan.
@@ -27,7 +28,7 @@ namespace RentaLix
         public static void ClearDeviceListing ()
         {
             // Forces the next scan to treat every attached drive as newly arrived.
-            pcMSDPortInfo = null;
+            lock (lockDeviceListing) { pcMSDPortInfo = null; }
         }
         public static void DeviceArrival ()
         {
@@ -63,8 +64,8 @@ namespace RentaLix
         }
         public static void StartDevicePoller (StatusCallback ReportFunc)
         {
-            // CancelAsync only sets a flag, so the old worker can still run a scan that overlaps
-            // the new one; both share the static snapshot fields.
+            // CancelAsync only sets a flag, so the old worker can still finish a scan; scans take
+            // lockDeviceListing, so it runs before or after the new one's, never alongside.
             if (bwDevicePoller != null && bwDevicePoller.IsBusy) {
                 bwDevicePoller.CancelAsync();
                 bwDevicePoller.Dispose();
@@ -92,7 +93,7 @@ namespace RentaLix
             while (!bw.CancellationPending) {
                 if (TestAndClearEventQueue ()) {
                     usb_port_device_info[] deviceArrival, deviceRemoval;
-                    GetDeviceChangeList (out deviceArrival, out deviceRemoval);
+                    lock (lockDeviceListing) { GetDeviceChangeList (out deviceArrival, out deviceRemoval); }
                     // GetDeviceChangeList never returns null arrays, so this reports after every
                     // settled burst, even with two empty lists.
                     if (deviceRemoval != null || deviceArrival != null) {
