@@ -44,14 +44,14 @@ namespace FendaLix.Tests
             {
                 HardDiskInfo info;
                 USB.EnumSSDDeviceWith9X(0, out info);
-                Assert.Equal("QuadeTec SSD 128GB", info.ModuleNumber);
+                Assert.Equal("QuadeTec SSD 128GB", info.ModelNumber);
                 Assert.Equal("600ABBF0", info.Firmware);
                 Assert.Equal("QT2026000001", info.SerialNumber);
                 Assert.Equal(250069680u / 2 / 1024, info.Capacity);
 
                 USB.EnumSSDDeviceWith9X(1, out info);
                 Assert.Equal(0u, info.Capacity);
-                Assert.Equal(new[] { "0", "0", "0" }, new[] { info.ModuleNumber, info.Firmware, info.SerialNumber });
+                Assert.Equal(new[] { "0", "0", "0" }, new[] { info.ModelNumber, info.Firmware, info.SerialNumber });
             }
         }
 

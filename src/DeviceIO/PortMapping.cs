@@ -7,7 +7,7 @@ namespace DeviceIO
 {
     public struct HardDiskInfo
     {
-        public string ModuleNumber;
+        public string ModelNumber;
         public string Firmware;
         public string SerialNumber;
         public UInt32 Capacity;

@@ -178,7 +178,7 @@ namespace FendaLix
                                 if (strArray1.Length == 2)
                                 {
                                     hadDevice = true;
-                                    textBoxLog.AppendText(string.Format("device information : {0}Module = {1}{2}Serial = {3}{4}", Environment.NewLine, Global_HDD_Info[index].ModuleNumber, 
+                                    textBoxLog.AppendText(string.Format("device information : {0}Module = {1}{2}Serial = {3}{4}", Environment.NewLine, Global_HDD_Info[index].ModelNumber, 
                                         Environment.NewLine, Global_HDD_Info[index].SerialNumber, Environment.NewLine));
                                     break;
                                 }

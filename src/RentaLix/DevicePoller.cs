@@ -186,7 +186,7 @@ namespace RentaLix
         }
         public struct HardDiskInfo
         {
-            public string ModuleNumber;
+            public string ModelNumber;
             public string Firmware;
             public string SerialNumber;
             public UInt32 Capacity;
