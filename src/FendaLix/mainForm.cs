@@ -31,8 +31,8 @@ namespace FendaLix
             InitializeComponent();
             Control.CheckForIllegalCrossThreadCalls = false;
 
-            IntPtr ipprocess = FindWindow(null, " SSD firmware update software");
-            if (ipprocess == (IntPtr)0)
+            IntPtr existingWindow = FindWindow(null, " SSD firmware update software");
+            if (existingWindow == IntPtr.Zero)
             {
                 SetWindowText(this.Handle, " SSD firmware update software");
                 appRootPath = Application.StartupPath + "\\";
@@ -90,7 +90,7 @@ namespace FendaLix
                 vid = status.deviceArrival[0].deviceVid;
                 pid = status.deviceArrival[0].devicePid;
             }
-            byte num = 0;
+            byte foundCount = 0;
             for(int i = 0;i < 26; i++)
             {
                 Global_HDD_Info[i].Firmware = "0";
@@ -102,12 +102,12 @@ namespace FendaLix
                 DeviceIO.USB.EnumSSDDeviceWith9X(index, out Global_HDD_Info[index]);
                 if (Global_HDD_Info[index].Capacity != 0)
                 {
-                    ++num;
+                    ++foundCount;
                 }
                 debug++;
             }
 
-            if (num > 0)
+            if (foundCount > 0)
             {
                 isFound = true;
                 SSD_Revision = Global_HDD_Info[0].Firmware;
@@ -145,7 +145,7 @@ namespace FendaLix
                     }
                     catch (Exception ex)
                     {
-                        textBoxLog.AppendText(string.Format("{0}", ex.ToString()+Environment.NewLine));
+                        textBoxLog.AppendText(ex.ToString() + Environment.NewLine);
                         Application.DoEvents();
                         isStepOk = false;
                     }
@@ -164,7 +164,7 @@ namespace FendaLix
                         }
                         if (isStepOk)
                         {
-                            char[] cArr = new char[] { ',' };
+                            char[] separator = new char[] { ',' };
                             MptoolAddon.IniFileReader iniFileInfo = new MptoolAddon.IniFileReader(iniFile);
                             string section = "QuadeTec SSD FW Update Tool";
                             zipFolder = Global_HDD_Info[0].Firmware;
@@ -174,8 +174,8 @@ namespace FendaLix
                             {
                                 zipFolder = Global_HDD_Info[index].Firmware;
                                 driveInfo = iniFileInfo.GetString(section, zipFolder);
-                                string[] strArray1 = driveInfo.Split(cArr);
-                                if (strArray1.Length == 2)
+                                string[] candidateFields = driveInfo.Split(separator);
+                                if (candidateFields.Length == 2)
                                 {
                                     hadDevice = true;
                                     textBoxLog.AppendText(string.Format("device information : {0}Module = {1}{2}Serial = {3}{4}", Environment.NewLine, Global_HDD_Info[index].ModelNumber, 
@@ -188,12 +188,12 @@ namespace FendaLix
                                 MessageBox.Show("No device , Please plug in the device.", " SSD firmware update software");
                             }
 
-                            string[] strArray = driveInfo.Split(cArr);
-                            if (strArray.Length == 2)
+                            string[] driveInfoFields = driveInfo.Split(separator);
+                            if (driveInfoFields.Length == 2)
                             {
-                                downloadZip = strArray[0];
-                                ExeFileName = strArray[1];
-                                startFile = appRootPath + zipFolder + "\\" + strArray[1];
+                                downloadZip = driveInfoFields[0];
+                                ExeFileName = driveInfoFields[1];
+                                startFile = appRootPath + zipFolder + "\\" + driveInfoFields[1];
                                 textBoxLog.AppendText(string.Format("Wait to download recovery file.{0}", Environment.NewLine));
                                 radioButton3.Checked = true;
 
@@ -318,11 +318,10 @@ namespace FendaLix
                 FileInfo info = new FileInfo(appRootPath + downloadZip);
                 if (info.Length == ContentLength)
                 {
-                    radioButton3.Text = string.Format("Download Update Tool Kit");
+                    radioButton3.Text = "Download Update Tool Kit";
                     textBoxLog.AppendText(string.Format("download recovery tool finished.{0}", Environment.NewLine));
                     radioButton4.Checked = true;
                     zipFile = new BackgroundWorker();
-                    zipFile.WorkerReportsProgress = true;
                     zipFile.WorkerReportsProgress = true;
                     zipFile.DoWork += new DoWorkEventHandler(zipFile_DoWork);
                     zipFile.ProgressChanged += new ProgressChangedEventHandler(zipFile_ProgressChanged);
@@ -371,23 +370,23 @@ namespace FendaLix
 
         private void zipFile_DoWork(object sender, DoWorkEventArgs e)
         {
-            bool flag1 = true;
+            bool isFolderDeleted = true;
             try
             {
                 if (Directory.Exists(appRootPath + zipFolder) == true)
                 {
-                    flag1 = deleteFolder(appRootPath + zipFolder);
+                    isFolderDeleted = deleteFolder(appRootPath + zipFolder);
                 }
             }
             catch (Exception ex)
             {
-                zipFile.ReportProgress(0, string.Format("{0}", ex.ToString()+ Environment.NewLine));
-                flag1 = false;
+                zipFile.ReportProgress(0, ex.ToString() + Environment.NewLine);
+                isFolderDeleted = false;
             }
-            if (flag1)
+            if (isFolderDeleted)
             {
-                string zipDirector = appRootPath + zipFolder;
-                string zipDirectorRoot = Path.GetFullPath(zipDirector).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string zipDirectory = appRootPath + zipFolder;
+                string zipDirectoryRoot = Path.GetFullPath(zipDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 ICSharpCode.SharpZipLib.Zip.ZipFile file = null;
                 try
                 {
@@ -405,8 +404,8 @@ namespace FendaLix
                         // 4K是缓冲区，以增加压缩文件的速度
                         byte[] buffer = new byte[4096];
 
-                        string fullZipFileName = Path.GetFullPath(Path.Combine(zipDirector, entryFileName));
-                        if (!fullZipFileName.StartsWith(zipDirectorRoot, StringComparison.OrdinalIgnoreCase))
+                        string fullZipFileName = Path.GetFullPath(Path.Combine(zipDirectory, entryFileName));
+                        if (!fullZipFileName.StartsWith(zipDirectoryRoot, StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }
@@ -445,7 +444,6 @@ namespace FendaLix
                                 StreamWriter sw = File.AppendText(configFile);
                                 sw.WriteLine(string.Format("{0}={1}", zipFolder, startFile));
                                 sw.Close();
-                                sw = null;
                             }
                             else
                             {
@@ -453,7 +451,6 @@ namespace FendaLix
                                 sw.WriteLine("[SP Setting]");
                                 sw.WriteLine(string.Format("{0}={1}", zipFolder, startFile));
                                 sw.Close();
-                                sw = null;
                             }
                             Process open = new Process();
                             open.StartInfo.FileName = startFile;
@@ -485,7 +482,7 @@ namespace FendaLix
 
         private bool deleteFolder(string folderName)
         {
-            bool flag = true;
+            bool isDeleted = true;
             try
             {
                 string[] filenames = Directory.GetFiles(folderName);
@@ -493,23 +490,23 @@ namespace FendaLix
                 {
                     string filename = filenames[i];
                     File.Delete(filename);
-                    flag = !File.Exists(filename);
-                    if (!flag) { break; }
+                    isDeleted = !File.Exists(filename);
+                    if (!isDeleted) { break; }
                 }
 
                 string[] directories = Directory.GetDirectories(folderName);
                 for (int i = 0; i < directories.Length; i++)
                 {
 
-                    flag = deleteFolder(directories[i]);
-                    if (!flag) { break; }
+                    isDeleted = deleteFolder(directories[i]);
+                    if (!isDeleted) { break; }
                 }
             }
             catch (Exception)
             {
-                flag = false;
+                isDeleted = false;
             }
-            return flag;
+            return isDeleted;
         }
 
         /// <summary>
