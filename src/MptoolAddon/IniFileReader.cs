@@ -27,7 +27,7 @@ namespace MptoolAddon
         public string GetString(string Section, string Key)
         {
             StringBuilder sb = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", sb, 255, path);
+            GetPrivateProfileString(Section, Key, "", sb, 255, path);
             return sb.ToString();
         }
 
@@ -35,7 +35,7 @@ namespace MptoolAddon
         {
             bool ret = true;
             StringBuilder sb = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", sb, 255, path);
+            GetPrivateProfileString(Section, Key, "", sb, 255, path);
             String retStr = sb.ToString();
             if (retStr == "1")
             {

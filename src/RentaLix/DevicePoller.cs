@@ -70,7 +70,6 @@ namespace RentaLix
                 bwDevicePoller.CancelAsync();
                 bwDevicePoller.Dispose();
             }
-            bwDevicePoller = null;
             bwDevicePoller = new BackgroundWorker();
             bwDevicePoller.WorkerReportsProgress = true;
             bwDevicePoller.WorkerSupportsCancellation = true;
